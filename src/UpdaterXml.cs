@@ -3,6 +3,9 @@ using System.Xml.Serialization;
 using System.ComponentModel;
 using System.Windows.Forms;
 
+namespace XmlLib
+{
+
 [Serializable()]
 [System.ComponentModel.DesignerCategoryAttribute("code")]
 [System.Xml.Serialization.XmlRootAttribute(Namespace = "", IsNullable = false)]
@@ -75,4 +78,5 @@ public class UpdaterStatusInfoXml
             this.checkedModelNameField = value;
         }
     }
+}
 }
