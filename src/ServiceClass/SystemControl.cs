@@ -264,6 +264,7 @@ namespace ServiceClass
                     // The setup executable path is the registry install folder joined with the
                     // descriptor's relative SetupExePath, e.g. "C:\App" + "\" + "setup.exe".
                     CommonService commonService = new CommonService(managerInfo.WatchServices[idx].ServiceName, managerInfo.WatchServices[idx].ServiceDisplayName, managerInfo.WatchServices[idx].ServiceFileName, installedPath + @"\" + managerInfo.WatchServices[idx].SetupExePath);
+                    commonService.SetOption(managerInfo.WatchServices[idx].ShowServiceNameToUser, (int)managerInfo.WatchServices[idx].WaitTime);
                     m_listServiceClass.Add(commonService);
                 }
                 return m_listServiceClass;
@@ -298,9 +299,7 @@ namespace ServiceClass
 
                 string installedPath = GetServiceSubRegValue(name, INSTALLED_PATH);
 
-                // The loop bound comes from WatchServices while the body indexes WatchProcess. Any
-                // IndexOutOfRange is caught and the whole call returns null.
-                for (int idx = 0; idx < managerInfo.WatchServices.Length; idx++)
+                for (int idx = 0; idx < managerInfo.WatchProcess.Length; idx++)
                 {
                     CommonExe commonExe = new CommonExe(installedPath+@"\"+managerInfo.WatchProcess[idx].FilePath, managerInfo.WatchProcess[idx].DisplayFileName);
                     m_listExeClass.Add(commonExe);
@@ -431,15 +430,15 @@ namespace ServiceClass
                 if (sc != null) { sc.Dispose(); sc.Refresh(); sc = null; }
             }
 
-            // After the loop, i is at most 10, so a service that has not started within the poll
-            // window still returns true. Only an exception yields false.
-            if (i <= 10) return true;
+            // After the loop, i is 10: a service that has not started within the poll window
+            // returns false, as does an exception.
+            if (i < 10) return true;
             return false;
         }
 
         /// <summary>
-        /// Mirror of StartWin32Service. It polls for Stopped for about 2 s, returns true on timeout
-        /// too, and returns false only when an exception is thrown.
+        /// Mirror of StartWin32Service. It polls for Stopped for about 2 s, and returns false on
+        /// timeout or when an exception is thrown.
         /// </summary>
         public static bool StopWin32Service(string strServiceName)
         {
@@ -474,7 +473,7 @@ namespace ServiceClass
                 if (sc != null) { sc.Dispose(); sc.Refresh(); sc = null ; }
             }
 
-            if (i <= 10) return true;
+            if (i < 10) return true;
             return false;
         }
 
@@ -595,8 +594,7 @@ namespace ServiceClass
         }
 
         /// <summary>
-        /// Returns true when no process with that name exists, because the loop is never entered.
-        /// Only the first match is examined.
+        /// True while a process of that program's name runs, false when none does.
         /// </summary>
         public static bool IsRunning(string strPathName)
         {
@@ -611,15 +609,7 @@ namespace ServiceClass
                 foreach (Process q in p)
                 {
                     if (!q.HasExited)
-                    {
-                        // StartInfo is only populated for processes started through this Process
-                        // object, so for other processes the comparison with a path normally
-                        // fails.
-                        if (q.StartInfo.FileName == strPathName)
-                            return true;
-                    }
-
-                    return false;
+                        return true;
                 }
             }
             catch (Exception)
@@ -627,7 +617,7 @@ namespace ServiceClass
                 return false;
             }
 
-            return true;
+            return false;
         }
 
         /// <summary>

@@ -54,6 +54,9 @@ namespace System.ServiceProcess
         public void Dispose()
         { }
 
+        /// <summary>
+        /// Every installed service, in the order of their names.
+        /// </summary>
         public static ServiceController[] GetServices()
         {
             string strDir = Environment.GetEnvironmentVariable("SERVICES_DIR");
@@ -61,6 +64,7 @@ namespace System.ServiceProcess
                 return new ServiceController[0];
 
             string[] files = Directory.GetFiles(strDir);
+            Array.Sort(files, StringComparer.Ordinal);
             ServiceController[] services = new ServiceController[files.Length];
             for (int i = 0; i < files.Length; i++)
                 services[i] = new ServiceController(Path.GetFileName(files[i]));
