@@ -126,7 +126,7 @@ namespace ServiceClass.CommonApp
                         m_UpdaterPatchFileInfo = GetInfoFromXml(Environment.CurrentDirectory + "\\" + this.GetModelName + @"\" + m_strPathFileInfoName);
                         String strVersion = m_UpdaterPatchFileInfo.m_strVersion;
 
-                        if (CompareVersion(CommonLib.CommUtil.GetVersion(), strVersion) == true)
+                        if (CompareVersion(this.GetVersion(), strVersion) == true)
                         {
                             nRes = 0;
                         }
@@ -199,7 +199,7 @@ namespace ServiceClass.CommonApp
             m_bFiledown = true;
             try
             {
-                HttpWebRequest req = (HttpWebRequest)WebRequest.Create(m_strUpdateServerURL);
+                HttpWebRequest req = (HttpWebRequest)WebRequest.Create(m_strUpdateServerURL + @"/" + m_strPathFileInfoName);
                 req.Timeout = 20000;
                 HttpWebResponse resp = (HttpWebResponse)req.GetResponse();
                 input = resp.GetResponseStream();
@@ -366,7 +366,7 @@ namespace ServiceClass.CommonApp
 
                             UpdaterMsgObject obj = new UpdaterMsgObject();
                             obj.m_nCode = UPDATER_RES_CODE.NOTIC_PROGRESS_DOWNLOAD;
-                            obj.m_strAppName = "CALDAVIO";
+                            obj.m_strAppName = this.GetModelName;
                             obj.m_lstMsg.Add(str_filesize + " " + percent + "%");
                             CallbackMsg(obj);
                         }
@@ -417,7 +417,7 @@ namespace ServiceClass.CommonApp
         {
             try
             {
-                String baseDir = System.IO.Path.GetFullPath(Environment.CurrentDirectory + "\\" + this.GetModelName).TrimEnd('\\') + "\\";
+                String baseDir = System.IO.Path.GetFullPath(Environment.CurrentDirectory + "\\" + this.GetModelName).TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar;
                 String fullPath = System.IO.Path.GetFullPath(Environment.CurrentDirectory + "\\" + this.GetModelName + @"\" + strFileName);
                 return fullPath.Length > baseDir.Length && fullPath.StartsWith(baseDir, StringComparison.OrdinalIgnoreCase);
             }
