@@ -4,6 +4,7 @@
  * under that name). It fills a chain of records laid out as SystemControl.IP_ADAPTER_INFO declares
  * them, from this machine's interfaces (getifaddrs): the name as name and description, the MAC from
  * the packet family, type 6 for Ethernet and 24 for loopback, the first IPv4 address and mask as text.
+ * It answers ERROR_BUFFER_OVERFLOW with the size needed when the buffer is short.
  */
 #include <string.h>
 #include <ifaddrs.h>
@@ -88,6 +89,9 @@ int GetAdaptersInfo(IP_ADAPTER_INFO *pAdapterInfo, long long *pOutBufLen)
         strcpy(info->AdapterName, names[i]);
         strcpy(info->Description, names[i]);
         info->Type = 1;
+        /* As on Windows, an adapter with no IPv4 address shows 0.0.0.0. */
+        strcpy(info->IpAddressList.IpAddress, "0.0.0.0");
+        strcpy(info->IpAddressList.IpMask, "0.0.0.0");
     }
 
     for (ifa = list; ifa != NULL; ifa = ifa->ifa_next) {
@@ -103,7 +107,7 @@ int GetAdaptersInfo(IP_ADAPTER_INFO *pAdapterInfo, long long *pOutBufLen)
                 info->Type = 6;
             else if (ll->sll_hatype == ARPHRD_LOOPBACK)
                 info->Type = 24;
-        } else if (ifa->ifa_addr->sa_family == AF_INET && info->IpAddressList.IpAddress[0] == 0) {
+        } else if (ifa->ifa_addr->sa_family == AF_INET && strcmp(info->IpAddressList.IpAddress, "0.0.0.0") == 0) {
             inet_ntop(AF_INET, &((struct sockaddr_in *)ifa->ifa_addr)->sin_addr, info->IpAddressList.IpAddress, 16);
             if (ifa->ifa_netmask != NULL)
                 inet_ntop(AF_INET, &((struct sockaddr_in *)ifa->ifa_netmask)->sin_addr, info->IpAddressList.IpMask, 16);

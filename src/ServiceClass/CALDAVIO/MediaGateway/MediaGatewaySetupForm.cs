@@ -107,7 +107,9 @@ namespace ServiceClass.CALDAVIO.MediaGateway
                 try
                 {
                     m_MGConfigIniWatcher.Path = path;
-                    m_MGConfigIniWatcher.NotifyFilter = NotifyFilters.LastAccess | NotifyFilters.LastWrite | NotifyFilters.CreationTime | NotifyFilters.Size;
+                    // No LastAccess: where every read of the file raises it (inotify), each reload would
+                    // raise the next one.
+                    m_MGConfigIniWatcher.NotifyFilter = NotifyFilters.LastWrite | NotifyFilters.CreationTime | NotifyFilters.Size;
                     m_MGConfigIniWatcher.Filter = "*.ini";
                     m_MGConfigIniWatcher.Created += new FileSystemEventHandler(m_MGConfigIniWather_Created);
                     m_MGConfigIniWatcher.Changed += new FileSystemEventHandler(m_MGConfigIniWatcher_Changed);
