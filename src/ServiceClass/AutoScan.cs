@@ -3,6 +3,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using CommonLib;
 
 namespace ServiceClass
 {
@@ -87,7 +88,9 @@ namespace ServiceClass
 
         public static CONNECTION_RES_CODE SendUDPMessage(String strCmd)
         {
-            IPEndPoint servEP = new IPEndPoint(IPAddress.Broadcast, 16001);
+            // Updater\AutoScanAddress, when set, names the target; else the datagram is broadcast.
+            string strAddress = "";
+            IPEndPoint servEP = new IPEndPoint(CommUtil.GetRegValue("Updater\\AutoScanAddress", ref strAddress) ? IPAddress.Parse(strAddress) : IPAddress.Broadcast, 16001);
             Socket sock = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
             sock.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, 1);
 
