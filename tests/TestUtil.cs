@@ -15,6 +15,13 @@ namespace ServiceClass.Tests
         public const string Root = @"SOFTWARE\Quavilor\Velnelor\TSM-2100";
         public readonly string m_strDir = Path.Combine(Path.GetTempPath(), "svcmgr-test-" + Guid.NewGuid().ToString("N"));
 
+        static TestEnv()
+        {
+            // Mono keeps HKLM in this folder instead of /etc/mono/registry, so the tests leave the
+            // machine's own values alone.
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "svcmgr-test-registry"));
+        }
+
         public TestEnv()
         {
             Directory.CreateDirectory(m_strDir);
