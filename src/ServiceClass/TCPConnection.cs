@@ -33,7 +33,9 @@ namespace ServiceClass
             
             if (th_TCP != null)
             {
-                if (th_TCP.IsAlive == true)
+                // The thread ends by itself once the socket is closed; it is aborted only when it
+                // does not, since aborting a thread as it ends can bring Mono down.
+                if (th_TCP.Join(1000) == false)
                 {
                     th_TCP.Abort();
                     th_TCP.Join();
@@ -70,7 +72,7 @@ namespace ServiceClass
                 return;
             }
 
-            while (true)
+            while (m_hSock != null)
             {
                 try
                 {
