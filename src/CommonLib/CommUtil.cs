@@ -99,7 +99,7 @@ namespace CommonLib
             m_ModelType = type;
         }
 
-        public static MODEL_TYPE GetModelType()
+        internal static MODEL_TYPE GetModelType()
         {
             return m_ModelType;
         }

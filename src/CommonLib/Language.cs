@@ -20,7 +20,7 @@ namespace CommonLib
     /// </summary>
     public class EX_LANGUAGE_TYPE
     {
-        public static Dictionary<LANGUAGE_TYPE, int> m_dicColumn = new Dictionary<LANGUAGE_TYPE, int>();
+        internal static Dictionary<LANGUAGE_TYPE, int> m_dicColumn = new Dictionary<LANGUAGE_TYPE, int>();
 
         public static void InitLanguageTypes()
         {
@@ -55,7 +55,7 @@ namespace CommonLib
             return m_Instance;
         }
 
-        public static string GetDataFilePath()
+        internal static string GetDataFilePath()
         {
             return Path.Combine(Path.GetDirectoryName(typeof(Language).Assembly.Location), "Language.txt");
         }
