@@ -8,12 +8,6 @@ namespace ServiceClass.Tests
 {
     public class ChannelTests : TestEnv
     {
-        static void WaitFor(Func<bool> check)
-        {
-            for (int i = 0; i < 50 && !check(); i++)
-                Thread.Sleep(100);
-        }
-
         [Fact]
         public void AutoScanDeliversDatagramsToTheSetAddress()
         {
@@ -27,7 +21,7 @@ namespace ServiceClass.Tests
             {
                 Assert.Equal(CONNECTION_RES_CODE.NOERROR, AutoScan.SendUDPMessage(strMsg));
                 lock (lstReceived) return lstReceived.Count > 0;
-            });
+            }, 5000);
             Assert.Equal(strMsg, lstReceived[0]);
 
             scan.Release();
@@ -38,15 +32,15 @@ namespace ServiceClass.Tests
         [Fact]
         public void TcpConnectionPassesEachMessageAndItsSocket()
         {
-            int nPort = ServiceTests.FreePort();
+            int nPort = FreePort();
             string strReceived = null;
             bool bSocket = false;
             TCPConnection tcp = new TCPConnection((str, sock) => { bSocket = sock != null && sock.Connected; strReceived = str; }, nPort);
             Assert.Equal(CONNECTION_RES_CODE.FAIL, TCPConnection.SendTCPMessage("127.0.0.1", nPort, "before"));
             tcp.StartTCPThread();
 
-            WaitFor(() => TCPConnection.SendTCPMessage("127.0.0.1", nPort, "hello 안녕") == CONNECTION_RES_CODE.NOERROR);
-            WaitFor(() => strReceived != null);
+            WaitFor(() => TCPConnection.SendTCPMessage("127.0.0.1", nPort, "hello 안녕") == CONNECTION_RES_CODE.NOERROR, 5000);
+            WaitFor(() => strReceived != null, 5000);
             Assert.Equal("hello 안녕", strReceived);
             Assert.True(bSocket);
 

@@ -12,7 +12,7 @@ namespace ServiceClass.Tests
     {
         readonly HttpListener m_listener = new HttpListener();
         readonly string m_strRoot;
-        public readonly int m_nPort = ServiceTests.FreePort();
+        public readonly int m_nPort = TestEnv.FreePort();
 
         public FileServer(string strRoot)
         {

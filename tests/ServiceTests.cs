@@ -44,14 +44,6 @@ namespace ServiceClass.Tests
             SetReg("ServiceManager\\Sample", "InstalledPath", m_strInstalled);
         }
 
-        static bool WaitFor(Func<bool> check, int nMilliseconds)
-        {
-            Stopwatch watch = Stopwatch.StartNew();
-            while (!check() && watch.ElapsedMilliseconds < nMilliseconds)
-                Thread.Sleep(100);
-            return check();
-        }
-
         [Fact]
         public void InstalledServicesListCaldavioFirstThenEachWatchService()
         {
@@ -217,15 +209,6 @@ namespace ServiceClass.Tests
 
             Assert.True(SystemControl.GetInstalledServices()[0].ExecuteSetupDialog());
             Assert.True(WaitFor(() => File.Exists(strRan), 5000));
-        }
-
-        public static int FreePort()
-        {
-            System.Net.Sockets.TcpListener listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int nPort = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return nPort;
         }
     }
 }

@@ -1,5 +1,9 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using Microsoft.Win32;
 using Xunit;
 
@@ -39,6 +43,26 @@ namespace ServiceClass.Tests
             string strPath = Path.Combine(m_strDir, strName);
             Directory.CreateDirectory(strPath);
             return strPath;
+        }
+
+        /// <summary>
+        /// Checks every 100 ms until check holds or the time is up; gives the last check.
+        /// </summary>
+        public static bool WaitFor(Func<bool> check, int nMilliseconds)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!check() && watch.ElapsedMilliseconds < nMilliseconds)
+                Thread.Sleep(100);
+            return check();
+        }
+
+        public static int FreePort()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int nPort = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return nPort;
         }
 
         public virtual void Dispose()

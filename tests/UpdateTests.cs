@@ -74,8 +74,7 @@ namespace ServiceClass.Tests
         static string WaitForRecord(string strFolder)
         {
             string strRecord = Path.Combine(strFolder, "PatchRan.txt");
-            for (int i = 0; i < 100 && !File.Exists(strRecord); i++)
-                Thread.Sleep(100);
+            WaitFor(() => File.Exists(strRecord), 10000);
             Thread.Sleep(200);
             return File.ReadAllText(strRecord);
         }
@@ -102,7 +101,7 @@ namespace ServiceClass.Tests
             Assert.False(Update("CALDAVIO").m_bUpdating);
             Assert.Equal(UPDATER_RES_CODE.ALREADY_INSTALLED_LASTEST_VER, m_lstMsg[0].m_nCode);
 
-            SetReg("Updater", "HTTPIP", "127.0.0.1:" + ServiceTests.FreePort());
+            SetReg("Updater", "HTTPIP", "127.0.0.1:" + FreePort());
             Update("CALDAVIO");
             Assert.Equal(UPDATER_RES_CODE.NETWORK_ERROR, m_lstMsg[1].m_nCode);
             Assert.False(File.Exists(Path.Combine(m_strDB, "PatchRan.txt")));
