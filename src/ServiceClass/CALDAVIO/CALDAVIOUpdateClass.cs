@@ -99,6 +99,10 @@ namespace ServiceClass.CALDAVIO
                     }
                 }
             }
+            catch (InvalidDataException)
+            {
+                result = 3; // 버전을 읽을 수 없음
+            }
             catch (Exception)
             {
                 result = 2;
@@ -144,8 +148,9 @@ namespace ServiceClass.CALDAVIO
                     strLatest[0] += "0";
                 }
 
-                if ((Convert.ToInt64(strCurrent[1]) >= Convert.ToInt64(strLatest[1])) &&
-                    (Convert.ToInt32(strCurrent[0]) >= Convert.ToInt32(strLatest[0])))
+                // The version decides; the build suffix only between equal versions.
+                if ((Convert.ToInt32(strCurrent[0]) > Convert.ToInt32(strLatest[0])) ||
+                    ((Convert.ToInt32(strCurrent[0]) == Convert.ToInt32(strLatest[0])) && (Convert.ToInt64(strCurrent[1]) >= Convert.ToInt64(strLatest[1]))))
                 {
                     result = false;
                 }
@@ -154,9 +159,10 @@ namespace ServiceClass.CALDAVIO
                     result = true;
                 }
             }
-            catch (Exception)
+            catch (Exception exc)
             {
-
+                // A version that cannot be read tells nothing; CheckHTTPServer reports it.
+                throw new InvalidDataException("Unreadable version: " + str_current + " / " + str_latest, exc);
             }
 
             return result;
@@ -209,7 +215,8 @@ namespace ServiceClass.CALDAVIO
                         }
                         System.Threading.Thread.Sleep(1);
                     }
-                    bUpStatus = true;
+                    // A download stopped by StopFileDown is cut short, so it does not count.
+                    bUpStatus = m_bFiledown;
                 }
             }
             catch (Exception)
@@ -354,6 +361,12 @@ namespace ServiceClass.CALDAVIO
                 strTargetFileName = strPatchFileName;
             }
 
+            // A name with a folder part would be written, and then run, outside the download folder.
+            if (Path.GetFileName(strTargetFileName) != strTargetFileName)
+            {
+                return UPDATER_RES_CODE.UNABLE_GET_UPDATE_FILE;
+            }
+
             // 타겟 파일명을 포함한 서버의 URL구함
             string szHttpFilePath = m_strUpdateURL + strTargetFileName;
 
@@ -449,8 +462,6 @@ namespace ServiceClass.CALDAVIO
             }
             catch (Exception)
             {
-                httpResponseStream = null;
-                
                 // Download 시 취소 or 타임아웃
                 bUpStatus = false;
                 m_bFiledown = false;

@@ -142,6 +142,10 @@ namespace ServiceClass.CommonApp
                 }
                 
             }
+            catch (InvalidDataException)
+            {
+                nRes = 3;
+            }
             catch (Exception exc)
             {
                 nRes = 2;
@@ -178,6 +182,8 @@ namespace ServiceClass.CommonApp
             }
             catch (Exception exc)
             {
+                // A version that cannot be read tells nothing; CompareVersionViaHttp reports it.
+                throw new InvalidDataException("Unreadable version: " + str_current + " / " + str_latest, exc);
             }
 
             return state;
@@ -236,13 +242,13 @@ namespace ServiceClass.CommonApp
                         System.Threading.Thread.Sleep(1);
                     }
 
-                    bIsGood = true;
+                    // A download stopped by StopFileDown is cut short, so it does not count.
+                    bIsGood = m_bFiledown;
                 }
 
             }
             catch (Exception exc)
             {
-                input = null;
             }
             finally
             {
@@ -390,7 +396,6 @@ namespace ServiceClass.CommonApp
             }
             catch (Exception exc)
             {
-                input = null;
                 bIsGood = false;
                 m_bFiledown = false;
                 return UPDATER_RES_CODE.NETWORK_ERROR;
