@@ -256,6 +256,8 @@ namespace ServiceClass.Tests
                 Assert.True(box.IsValid());
                 box.Text = "10.1.256.3";
                 Assert.False(box.IsValid());
+                box.Text = "10.1";
+                Assert.Equal("10.1..", box.Text);
                 box.Text = "";
                 Assert.Equal("...", box.Text);
                 Assert.False(box.IsValid());

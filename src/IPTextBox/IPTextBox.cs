@@ -69,8 +69,8 @@ namespace IPTextBox
 				{
 					string[] IPArray = new String[4];
 					// The split is capped at 4 parts, so any further dots stay inside the fourth
-					// field's text.
-					IPArray = value.ToString().Split(".".ToCharArray(),4);
+					// field's text; parts that are missing leave their fields empty.
+					value.ToString().Split(".".ToCharArray(),4).CopyTo(IPArray, 0);
 					Box1.Text = IPArray[0];
 					Box2.Text = IPArray[1];
 					Box3.Text = IPArray[2];
@@ -252,6 +252,10 @@ namespace IPTextBox
 				}
 			}
 			base.Dispose( disposing );
+
+			// Only an explicit Dispose releases the fields, and only the first time: the finalizer must
+			// not touch other objects.
+			if (!disposing || Box1 == null) return;
 
 			Box1.Dispose();
 			Box2.Dispose();

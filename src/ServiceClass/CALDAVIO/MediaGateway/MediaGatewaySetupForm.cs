@@ -412,7 +412,12 @@ namespace ServiceClass.CALDAVIO.MediaGateway
 				}
 			}
 			catch
-			{ }
+			{
+				// A start address whose first part is no number is no class D address either.
+				MessageBox.Show(MediaGatewayFormLanguage.m_strMulticastIPDClass);
+				InitIPPort();
+				return null;
+			}
             #endregion
             #region MulticastPort|MulticastStart|MulticastEnd
             Val.m_strMulticastPort = m_txtBoxMulticastPort.Text;
@@ -444,8 +449,8 @@ namespace ServiceClass.CALDAVIO.MediaGateway
                 else
                 {
                     // Text that is neither "Any Address" nor an IPv4 address accepted by
-                    // IsIPAddress must equal an item string. Otherwise both adapters and ports are
-                    // reloaded.
+                    // IsIPAddress must equal an item string, and gives that adapter's MAC. Otherwise
+                    // both adapters and ports are reloaded.
                     string strCheck = m_comboBoxNIC1.Text;
                     bool bFind = false;
                     for (int i = 0; i < m_comboBoxNIC1.Items.Count; ++i)
@@ -453,6 +458,7 @@ namespace ServiceClass.CALDAVIO.MediaGateway
                         if (strCheck == m_comboBoxNIC1.Items[i].ToString())
                         {
                             bFind = true;
+                            Val.m_strMGAddress1 = GetMacAddress(ref m_listIP, i - 1);
                         }
 
                         if (bFind == true)
@@ -765,7 +771,7 @@ namespace ServiceClass.CALDAVIO.MediaGateway
                 {
                     return false;
                 }
-                if (ipPart < 0 || ipPart >= 255)
+                if (ipPart < 0 || ipPart > 255)
                 {
                     return false;
                 }
