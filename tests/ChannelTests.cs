@@ -23,6 +23,10 @@ namespace ServiceClass.Tests
                 lock (lstReceived) return lstReceived.Count > 0;
             }, 5000);
             Assert.Equal(strMsg, lstReceived[0]);
+            // A datagram that fills the whole buffer arrives too, and the listener goes on.
+            string strLong = new string('x', 1024);
+            AutoScan.SendUDPMessage(strLong);
+            Assert.True(WaitFor(() => { lock (lstReceived) return lstReceived.Contains(strLong); }, 5000));
 
             scan.Release();
             // The port is free again once the listener has stopped.
@@ -43,6 +47,11 @@ namespace ServiceClass.Tests
             WaitFor(() => strReceived != null, 5000);
             Assert.Equal("hello 안녕", strReceived);
             Assert.True(bSocket);
+            // A message that fills the whole buffer reaches the callback too.
+            strReceived = null;
+            TCPConnection.SendTCPMessage("127.0.0.1", nPort, new string('x', 300));
+            WaitFor(() => strReceived != null, 5000);
+            Assert.Equal(new string('x', 300), strReceived);
 
             tcp.Release();
             Assert.Equal(CONNECTION_RES_CODE.FAIL, TCPConnection.SendTCPMessage("127.0.0.1", nPort, "after"));

@@ -149,12 +149,18 @@ namespace ServiceClass.Tests
             Assert.Equal("Running", State("ActiveMQ"));
             Assert.Equal(ServiceControllerStatus.StartPending, sm.GetServiceStatus());
 
-            using (HttpListener web = new HttpListener())
+            // The web port is Mgmt\SMPort, and 9999 while that is unset.
+            foreach (int nWebPort in new[] { nPort, 9999 })
             {
-                web.Prefixes.Add("http://127.0.0.1:" + nPort + "/V1/report/");
-                web.Start();
-                web.BeginGetContext(r => { HttpListenerContext c = web.EndGetContext(r); c.Response.StatusCode = 200; c.Response.Close(); }, null);
-                Assert.Equal(ServiceControllerStatus.Running, sm.GetServiceStatus());
+                if (nWebPort == 9999)
+                    Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(Root + "\\Mgmt");
+                using (HttpListener web = new HttpListener())
+                {
+                    web.Prefixes.Add("http://127.0.0.1:" + nWebPort + "/V1/report/");
+                    web.Start();
+                    web.BeginGetContext(r => { HttpListenerContext c = web.EndGetContext(r); c.Response.StatusCode = 200; c.Response.Close(); }, null);
+                    Assert.Equal(ServiceControllerStatus.Running, sm.GetServiceStatus());
+                }
             }
 
             Assert.True(sm.StopService());

@@ -70,7 +70,8 @@ namespace ServiceClass
 
                     int bytesRec = ReceiverSocket.ReceiveFrom(bytes, ref clientEPTemp);
 
-                    bytes[bytesRec] = 0;
+                    // A datagram that fills the buffer leaves no room for the terminator.
+                    if (bytesRec < bytes.Length) bytes[bytesRec] = 0;
                     string msg = Encoding.Default.GetString(bytes, 0, bytesRec);
                     Console.WriteLine("UDP 받은 메시지: " + msg);
 
@@ -97,10 +98,7 @@ namespace ServiceClass
             byte[] msg = Encoding.UTF8.GetBytes(strCmd);
 
             int n = sock.SendTo(msg, servEP);
-            if (n != msg.Length)
-            {
-                sock.Close();
-            }
+            sock.Close();
 
             return CONNECTION_RES_CODE.NOERROR;
         }

@@ -324,6 +324,7 @@ namespace ServiceClass
                 p.StartInfo.UseShellExecute = false;
                 p.StartInfo.FileName = strFilePath;
                 p.Start();
+                p.Dispose();
             }
             catch (Exception err)
             {
@@ -393,8 +394,9 @@ namespace ServiceClass
         }
 
         /// <summary>
-        /// Starts the service and polls up to 10 times at 200 ms, so about 2 s. Already running or
-        /// pending states count as success without waiting.
+        /// Starts the service and polls up to 10 times at 200 ms, so about 2 s. A service still
+        /// stopping is first given as long to stop. Already running or other pending states count
+        /// as success without waiting.
         /// </summary>
         public static bool StartWin32Service(string strServiceName)
         {
@@ -405,6 +407,8 @@ namespace ServiceClass
             {
                 if (sc.Status.Equals(ServiceControllerStatus.Stopped) || sc.Status.Equals(ServiceControllerStatus.StopPending))
                 {
+                    // A service still stopping can be started only once it has stopped.
+                    for (int j = 0; j < 10 && sc.Status.Equals(ServiceControllerStatus.StopPending); j++) { Thread.Sleep(200); sc.Refresh(); }
                     sc.Start();
                     for (; i < 10; i++)
                     {

@@ -74,13 +74,15 @@ namespace ServiceClass
 
             while (m_hSock != null)
             {
+                Socket handler = null;
                 try
                 {
-                    Socket handler = m_hSock.Accept();
+                    handler = m_hSock.Accept();
 
                     if ((bytesRec = handler.Receive(bytes)) > 0)
                     {
-                        bytes[bytesRec] = 0;
+                        // A message that fills the buffer leaves no room for the terminator.
+                        if (bytesRec < bytes.Length) bytes[bytesRec] = 0;
 
                         UTF8Encoding decode = new System.Text.UTF8Encoding();
                         string msg = decode.GetString(bytes, 0, bytesRec);
@@ -90,7 +92,7 @@ namespace ServiceClass
                 }
                 catch
                 {
-                
+                    if (handler != null) handler.Close();
                 }
             }
 		}

@@ -160,8 +160,8 @@ namespace ServiceClass.CALDAVIO.SystemManager
             CommUtil.GetRegValue("Mgmt\\SMPort", ref Value);
             string m_sPort = Value;
             
-            // Falls back to port 9999 when the registry value is null or empty.
-            if (string.IsNullOrEmpty(m_sPort))
+            // Falls back to port 9999 when the registry value is unset ("No Value") or empty.
+            if (string.IsNullOrEmpty(m_sPort) || m_sPort.Equals("No Value"))
                 m_sPort = "9999";
                         
             string strURL = "http://" + m_sServer + ":" + m_sPort + "/V1/report/status";
