@@ -97,7 +97,7 @@ namespace ServiceClass
 
             byte[] msg = Encoding.UTF8.GetBytes(strCmd);
 
-            int n = sock.SendTo(msg, servEP);
+            sock.SendTo(msg, servEP);
             sock.Close();
 
             return CONNECTION_RES_CODE.NOERROR;
