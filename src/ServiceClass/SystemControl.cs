@@ -92,16 +92,16 @@ namespace ServiceClass
         /// </summary>
         private static string[] GetSubKeys()
         {
-            RegistryKey m_RegCenter = null;
+            RegistryKey key = null;
 
             try
             {
                 string Pos = @"SOFTWARE\Quavilor\Velnelor\TSM-2100\ServiceManager";
-                m_RegCenter = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(Pos, false);
+                key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(Pos, false);
 
-                if (m_RegCenter != null)
+                if (key != null)
                 {
-                    return m_RegCenter.GetSubKeyNames();
+                    return key.GetSubKeyNames();
                 }
                 else
                 {
@@ -115,7 +115,7 @@ namespace ServiceClass
             }
             finally
             {
-                if (m_RegCenter != null) { m_RegCenter.Close(); m_RegCenter.Dispose(); m_RegCenter = null; }
+                if (key != null) { key.Close(); key.Dispose(); key = null; }
             }
         }
 
@@ -125,20 +125,20 @@ namespace ServiceClass
         /// </summary>
         public static string GetServiceSubRegValue( string keyName, string Name )
         {
-            RegistryKey m_RegCenter = null;
+            RegistryKey key = null;
 
             try
             {
                 string Pos = @"SOFTWARE\Quavilor\Velnelor\TSM-2100\ServiceManager\" + keyName;
-                m_RegCenter = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(Pos, false);
+                key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(Pos, false);
 
-                if (m_RegCenter != null)
+                if (key != null)
                 {
                     object obj = null;
 
                     // GetValue returns null for an absent value, so ToString throws here and the
                     // catch turns that into "". The null test below is never reached in that case.
-                    obj = m_RegCenter.GetValue(Name).ToString();
+                    obj = key.GetValue(Name).ToString();
                     if (obj == null) return "";
                     return obj.ToString();
                 }
@@ -150,7 +150,7 @@ namespace ServiceClass
             }
             finally
             {
-                if (m_RegCenter != null) { m_RegCenter.Close(); m_RegCenter.Dispose(); m_RegCenter = null; }
+                if (key != null) { key.Close(); key.Dispose(); key = null; }
             }
         }
 
@@ -248,7 +248,7 @@ namespace ServiceClass
             }
             try
             {
-                List<BaseServiceClass> m_listServiceClass = new List<BaseServiceClass>();
+                List<BaseServiceClass> listServiceClass = new List<BaseServiceClass>();
 
                 string xmlFileName = GetServiceSubRegValue(name, SERVICE_XML_PATH);
                 string installedPath = GetServiceSubRegValue(name, INSTALLED_PATH);
@@ -265,9 +265,9 @@ namespace ServiceClass
                     // descriptor's relative SetupExePath, e.g. "C:\App" + "\" + "setup.exe".
                     CommonService commonService = new CommonService(managerInfo.WatchServices[idx].ServiceName, managerInfo.WatchServices[idx].ServiceDisplayName, managerInfo.WatchServices[idx].ServiceFileName, installedPath + @"\" + managerInfo.WatchServices[idx].SetupExePath);
                     commonService.SetOption(managerInfo.WatchServices[idx].ShowServiceNameToUser, (int)managerInfo.WatchServices[idx].WaitTime);
-                    m_listServiceClass.Add(commonService);
+                    listServiceClass.Add(commonService);
                 }
-                return m_listServiceClass;
+                return listServiceClass;
             }
             catch
             {
@@ -287,7 +287,7 @@ namespace ServiceClass
             }
             try
             {
-                List<BaseExeClass> m_listExeClass = new List<BaseExeClass>();
+                List<BaseExeClass> listExeClass = new List<BaseExeClass>();
 
                 string xmlFileName = GetServiceSubRegValue(name, SERVICE_XML_PATH);
 
@@ -302,9 +302,9 @@ namespace ServiceClass
                 for (int idx = 0; idx < managerInfo.WatchProcess.Length; idx++)
                 {
                     CommonExe commonExe = new CommonExe(installedPath+@"\"+managerInfo.WatchProcess[idx].FilePath, managerInfo.WatchProcess[idx].DisplayFileName);
-                    m_listExeClass.Add(commonExe);
+                    listExeClass.Add(commonExe);
                 }
-                return m_listExeClass;
+                return listExeClass;
             }
             catch
             {
@@ -632,7 +632,7 @@ namespace ServiceClass
         {
             try
             {
-                List<IP_ADAPTER_INFO> m_pListIPs = new List<IP_ADAPTER_INFO>();
+                List<IP_ADAPTER_INFO> listIPs = new List<IP_ADAPTER_INFO>();
 
                 // The first call uses a one-entry buffer. ERROR_BUFFER_OVERFLOW reports the needed
                 // size in ulOutBufLen, and the call is repeated once with that size.
@@ -666,7 +666,7 @@ namespace ServiceClass
                             if (IpAdapter.AdapterDescription.IndexOf("Bluetooth") >= 0) { pointer = IpAdapter.Next; continue; }  //iSignal 때문에
                             if (IpAdapter.Type == MIB_IF_TYPE_ETHERNET)
                             {
-                                m_pListIPs.Add(IpAdapter);
+                                listIPs.Add(IpAdapter);
                             }
                         }
 
@@ -674,7 +674,7 @@ namespace ServiceClass
                     } while (pointer != IntPtr.Zero);
 
                     Marshal.FreeHGlobal(pIpAdapterInfo);
-                    return m_pListIPs;
+                    return listIPs;
                 }
                 else
                 {
@@ -692,13 +692,13 @@ namespace ServiceClass
         /// Formats the first 6 bytes of Address as "AA-BB-CC-DD-EE-FF". AddressLength is not
         /// consulted. idx must be within the list, or an exception is thrown.
         /// </summary>
-        public string GetMacAddress(ref List<IP_ADAPTER_INFO> m_listIP, int idx)
+        public string GetMacAddress(ref List<IP_ADAPTER_INFO> listIP, int idx)
         {
-            if (null != m_listIP[idx].Address)
+            if (null != listIP[idx].Address)
             {
-                string macAddress = string.Format("{0:X2}-{1:X2}-{2:X2}-{3:X2}-{4:X2}-{5:X2}", m_listIP[idx].Address[0], m_listIP[idx].Address[1]
-                                                                                           , m_listIP[idx].Address[2], m_listIP[idx].Address[3]
-                                                                                           , m_listIP[idx].Address[4], m_listIP[idx].Address[5]);
+                string macAddress = string.Format("{0:X2}-{1:X2}-{2:X2}-{3:X2}-{4:X2}-{5:X2}", listIP[idx].Address[0], listIP[idx].Address[1]
+                                                                                           , listIP[idx].Address[2], listIP[idx].Address[3]
+                                                                                           , listIP[idx].Address[4], listIP[idx].Address[5]);
                 return macAddress;
                 
             }

@@ -255,7 +255,7 @@ namespace ServiceClass.CALDAVIO
          */
         public long GetFileSize(String szHTTPFilePath)
         {
-            long RecvFile = 0;
+            long fileSize = 0;
 
             Stream httpResponseStream = null;
 
@@ -271,11 +271,11 @@ namespace ServiceClass.CALDAVIO
 
                 httpResponseStream = hResponse.GetResponseStream();
 
-                RecvFile = hResponse.ContentLength;
+                fileSize = hResponse.ContentLength;
             }
             catch (Exception)
             {
-                RecvFile = 0;
+                fileSize = 0;
             }
             finally
             {
@@ -286,7 +286,7 @@ namespace ServiceClass.CALDAVIO
                 }
             }
 
-            return RecvFile;
+            return fileSize;
         }
 
 
@@ -514,13 +514,13 @@ namespace ServiceClass.CALDAVIO
                 xmlRef = new XmlDocument();
                 xmlRef.Load(strXMLFilePath);
 
-                XmlElement xclsBatServer = xmlRef.DocumentElement;
+                XmlElement xmlElemRoot = xmlRef.DocumentElement;
 
-                XmlNodeList xclsBatServerChildList = xclsBatServer.ChildNodes;
+                XmlNodeList lstNode = xmlElemRoot.ChildNodes;
 
-                if (xclsBatServerChildList != null)
+                if (lstNode != null)
                 {
-                    foreach (XmlNode xmlNode in xclsBatServerChildList)
+                    foreach (XmlNode xmlNode in lstNode)
                     {
                         switch (xmlNode.Name)
                         {
@@ -558,13 +558,13 @@ namespace ServiceClass.CALDAVIO
                 xmlRef = new XmlDocument();
                 xmlRef.Load(strXMLFilePath);
 
-                XmlElement xclsBatServer = xmlRef.DocumentElement;
+                XmlElement xmlElemRoot = xmlRef.DocumentElement;
 
-                XmlNodeList xclsBatServerChildList = xclsBatServer.ChildNodes;
+                XmlNodeList lstNode = xmlElemRoot.ChildNodes;
 
-                if (xclsBatServerChildList != null)
+                if (lstNode != null)
                 {
-                    foreach (XmlNode xmlNode in xclsBatServerChildList)
+                    foreach (XmlNode xmlNode in lstNode)
                     {
                         switch (xmlNode.Name)
                         {
@@ -602,12 +602,12 @@ namespace ServiceClass.CALDAVIO
                 xmlRef = new XmlDocument();
                 xmlRef.Load(strXMLFilePath);
 
-                XmlElement xclsBatServer = xmlRef.DocumentElement;
-                XmlNodeList xclsBatServerChildList = xclsBatServer.ChildNodes;
+                XmlElement xmlElemRoot = xmlRef.DocumentElement;
+                XmlNodeList lstNode = xmlElemRoot.ChildNodes;
 
-                if (xclsBatServerChildList != null)
+                if (lstNode != null)
                 {
-                    foreach (XmlNode xmlNode in xclsBatServerChildList)
+                    foreach (XmlNode xmlNode in lstNode)
                     {
                         switch (xmlNode.Name)
                         {

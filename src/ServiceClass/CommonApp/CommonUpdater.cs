@@ -305,15 +305,15 @@ namespace ServiceClass.CommonApp
             bool bIsGood = false;
 
             //input stream, output stream for file downloading
-            String ModelTitle = m_UpdaterPatchFileInfo.m_strPatchFileName;
+            String strPatchFileName = m_UpdaterPatchFileInfo.m_strPatchFileName;
 
-            if (IsInsideModelFolder(ModelTitle) == false)
+            if (IsInsideModelFolder(strPatchFileName) == false)
             {
                 return UPDATER_RES_CODE.UNABLE_GET_UPDATE_FILE;
             }
 
             //전체파일의 크기
-            long nFileSize = GetFileSize(m_strUpdateServerURL + @"/" + ModelTitle);
+            long nFileSize = GetFileSize(m_strUpdateServerURL + @"/" + strPatchFileName);
             long nTotalTransfer = 0;
             long nFrameTransfer = 0;
             int nProgressCnt = 0;
@@ -330,14 +330,14 @@ namespace ServiceClass.CommonApp
 
             try
             {
-                HttpWebRequest req = (HttpWebRequest)WebRequest.Create(m_strUpdateServerURL + @"/" + ModelTitle);
+                HttpWebRequest req = (HttpWebRequest)WebRequest.Create(m_strUpdateServerURL + @"/" + strPatchFileName);
                 req.Timeout = 20000;
                 HttpWebResponse resp = (HttpWebResponse)req.GetResponse();
                 input = resp.GetResponseStream();
 
                 String serverPatchFileName = System.IO.Path.GetFileName(req.RequestUri.AbsolutePath);
 
-                output = System.IO.File.Create(Environment.CurrentDirectory + "\\" + this.GetModelName + @"\" + ModelTitle);
+                output = System.IO.File.Create(Environment.CurrentDirectory + "\\" + this.GetModelName + @"\" + strPatchFileName);
 
                 if (serverPatchFileName.Length == 0)
                 {
@@ -412,7 +412,7 @@ namespace ServiceClass.CommonApp
 
                 if ((m_bFiledown == false) || (bIsGood == false))
                 {
-                    System.IO.File.Delete(Environment.CurrentDirectory + "\\" + this.GetModelName + @"\" + ModelTitle);
+                    System.IO.File.Delete(Environment.CurrentDirectory + "\\" + this.GetModelName + @"\" + strPatchFileName);
                 }
             }
         }

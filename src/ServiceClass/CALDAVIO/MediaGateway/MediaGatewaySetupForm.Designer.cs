@@ -114,8 +114,8 @@ namespace ServiceClass.CALDAVIO.MediaGateway
             this.m_txtBoxMulticastPort.Name = "m_txtBoxMulticastPort";
             this.m_txtBoxMulticastPort.Size = new System.Drawing.Size(128, 22);
             this.m_txtBoxMulticastPort.TabIndex = 9;
-            this.m_txtBoxMulticastPort.TextChanged += new System.EventHandler(this.TxtBoxMulticastEndPort_TextChanged);
-            this.m_txtBoxMulticastPort.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.TxtBoxMulticastEndPort_KeyPress);
+            this.m_txtBoxMulticastPort.TextChanged += new System.EventHandler(this.TxtBoxMulticastPort_TextChanged);
+            this.m_txtBoxMulticastPort.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.TxtBoxMulticastPort_KeyPress);
             // 
             // m_lblNIC1
             // 

@@ -693,12 +693,12 @@ namespace ServiceClass.CALDAVIO.MediaGateway
         /// Formats the first six address bytes as upper-case hex pairs joined by '-', e.g. bytes 10
         /// and 255 give "0A-FF-...". A null Address returns null, which matches no stored value.
         /// </summary>
-        public string GetMacAddress(ref List<SystemControl.IP_ADAPTER_INFO> m_listIP, int idx)
+        public string GetMacAddress(ref List<SystemControl.IP_ADAPTER_INFO> listIP, int idx)
         {
-            if (m_listIP[idx].Address != null)
+            if (listIP[idx].Address != null)
             {
                 string sFormat = "{0:X2}-{1:X2}-{2:X2}-{3:X2}-{4:X2}-{5:X2}";
-                string sRet = string.Format(sFormat, m_listIP[idx].Address[0], m_listIP[idx].Address[1], m_listIP[idx].Address[2], m_listIP[idx].Address[3],m_listIP[idx].Address[4], m_listIP[idx].Address[5]);
+                string sRet = string.Format(sFormat, listIP[idx].Address[0], listIP[idx].Address[1], listIP[idx].Address[2], listIP[idx].Address[3],listIP[idx].Address[4], listIP[idx].Address[5]);
 
                 return sRet;
             }
@@ -815,7 +815,7 @@ namespace ServiceClass.CALDAVIO.MediaGateway
             m_btnApply.Enabled = true;
         }
 
-        private void TxtBoxMulticastEndPort_KeyPress(object sender, KeyPressEventArgs e)
+        private void TxtBoxMulticastPort_KeyPress(object sender, KeyPressEventArgs e)
         {
             HandleKeypress(e);
         }
@@ -824,7 +824,7 @@ namespace ServiceClass.CALDAVIO.MediaGateway
         /// The multicast port box uses this handler: digits only, no range or duplicate check, and
         /// any change enables Apply.
         /// </summary>
-        private void TxtBoxMulticastEndPort_TextChanged(object sender, EventArgs e)
+        private void TxtBoxMulticastPort_TextChanged(object sender, EventArgs e)
         {
             m_btnApply.Enabled = true;
         }

@@ -119,8 +119,7 @@ namespace ServiceClass.CALDAVIO.SystemManager
         {
             // Format is "<web port>#<SSL port>", e.g. "8080#9991"; an empty box leaves its side
             // blank, e.g. "#9991".
-            string m_strValue = this.m_txtBoxSystemManagerPort.Text + "#" + this.m_txtBoxSSLPort.Text;
-            return m_strValue;
+            return this.m_txtBoxSystemManagerPort.Text + "#" + this.m_txtBoxSSLPort.Text;
         }
 
         public void ChangeEnable(bool value) 

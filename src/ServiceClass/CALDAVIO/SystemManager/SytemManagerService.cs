@@ -155,16 +155,15 @@ namespace ServiceClass.CALDAVIO.SystemManager
 
         public bool GetStatus()  //작동상태 확인.
         {             
-            string m_sServer = "127.0.0.1";
-            string Value = null;
-            CommUtil.GetRegValue("Mgmt\\SMPort", ref Value);
-            string m_sPort = Value;
+            string strServer = "127.0.0.1";
+            string strPort = null;
+            CommUtil.GetRegValue("Mgmt\\SMPort", ref strPort);
             
             // Falls back to port 9999 when the registry value is unset ("No Value") or empty.
-            if (string.IsNullOrEmpty(m_sPort) || m_sPort.Equals("No Value"))
-                m_sPort = "9999";
+            if (string.IsNullOrEmpty(strPort) || strPort.Equals("No Value"))
+                strPort = "9999";
                         
-            string strURL = "http://" + m_sServer + ":" + m_sPort + "/V1/report/status";
+            string strURL = "http://" + strServer + ":" + strPort + "/V1/report/status";
 
             try
             { 
