@@ -70,7 +70,7 @@ namespace IPTextBox
 					string[] IPArray = new String[4];
 					// The split is capped at 4 parts, so any further dots stay inside the fourth
 					// field's text; parts that are missing leave their fields empty.
-					value.ToString().Split(".".ToCharArray(),4).CopyTo(IPArray, 0);
+					value.Split(".".ToCharArray(),4).CopyTo(IPArray, 0);
 					Box1.Text = IPArray[0];
 					Box2.Text = IPArray[1];
 					Box3.Text = IPArray[2];

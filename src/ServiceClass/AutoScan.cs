@@ -60,7 +60,7 @@ namespace ServiceClass
                 ReceiverSocket.Bind(serverEP);
 
                 IPEndPoint clientEP = new IPEndPoint(IPAddress.Any, 0);
-                EndPoint clientEPTemp = (EndPoint)clientEP;
+                EndPoint clientEPTemp = clientEP;
 
                 byte[] bytes = new Byte[1024];
 

@@ -33,8 +33,7 @@ namespace ServiceClass
 			{
                 try
                 {
-                    Image img = new Bitmap(m_strImgPath);
-                    return img;
+                    return new Bitmap(m_strImgPath);
                 }
                 catch
                 {

@@ -380,8 +380,7 @@ namespace ServiceClass
             try
             {
                 sc = new ServiceController(strServiceName);
-                ServiceControllerStatus nStat = sc.Status;
-                return nStat;
+                return sc.Status;
             }
             catch (Exception)
             {
@@ -696,11 +695,9 @@ namespace ServiceClass
         {
             if (null != listIP[idx].Address)
             {
-                string macAddress = string.Format("{0:X2}-{1:X2}-{2:X2}-{3:X2}-{4:X2}-{5:X2}", listIP[idx].Address[0], listIP[idx].Address[1]
+                return string.Format("{0:X2}-{1:X2}-{2:X2}-{3:X2}-{4:X2}-{5:X2}", listIP[idx].Address[0], listIP[idx].Address[1]
                                                                                            , listIP[idx].Address[2], listIP[idx].Address[3]
                                                                                            , listIP[idx].Address[4], listIP[idx].Address[5]);
-                return macAddress;
-                
             }
 
             return null;

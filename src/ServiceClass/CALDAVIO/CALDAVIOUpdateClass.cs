@@ -82,7 +82,6 @@ namespace ServiceClass.CALDAVIO
                     {
                         // CHECKLIST 를 다운 받아 옮.
                         string version = GetVersion(m_strDownloadDir + "/" + m_strPatchFileInfo);
-                        string title = GetMotelTitle(m_strDownloadDir + "/" + m_strPatchFileInfo);
 
                         if (CompareVersion(CommUtil.GetVersion(), version) == true)
                         {

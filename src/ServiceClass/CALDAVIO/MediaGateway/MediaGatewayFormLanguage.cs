@@ -55,7 +55,6 @@ namespace ServiceClass.CALDAVIO.MediaGateway
             {
                 CommonLib.Language.GetInstance().InitLanguage();
                 EX_LANGUAGE_TYPE.InitLanguageTypes();
-                iLng = (int)Lng;
 
                 CommonLib.Language.GetInstance().SetLanguage(Lng);
             }

@@ -596,7 +596,7 @@ namespace ServiceClass.CALDAVIO.MediaGateway
                 (cb.Items.Count > cb.MaxDropDownItems)
                 ? System.Windows.Forms.SystemInformation.VerticalScrollBarWidth : 0;
             int newWidth;
-            foreach (string s in ((ComboBox)sender).Items)
+            foreach (string s in cb.Items)
             {
                 newWidth = (int)g.MeasureString(s, font).Width
                     + vertScrollBarWidth;
@@ -697,10 +697,7 @@ namespace ServiceClass.CALDAVIO.MediaGateway
         {
             if (listIP[idx].Address != null)
             {
-                string sFormat = "{0:X2}-{1:X2}-{2:X2}-{3:X2}-{4:X2}-{5:X2}";
-                string sRet = string.Format(sFormat, listIP[idx].Address[0], listIP[idx].Address[1], listIP[idx].Address[2], listIP[idx].Address[3],listIP[idx].Address[4], listIP[idx].Address[5]);
-
-                return sRet;
+                return string.Format("{0:X2}-{1:X2}-{2:X2}-{3:X2}-{4:X2}-{5:X2}", listIP[idx].Address[0], listIP[idx].Address[1], listIP[idx].Address[2], listIP[idx].Address[3],listIP[idx].Address[4], listIP[idx].Address[5]);
             }
 
             return null;
@@ -708,13 +705,11 @@ namespace ServiceClass.CALDAVIO.MediaGateway
 
         public static string GetMediaGateWayRegValue(string str_val)
         {
-            string ret;
             string str_val_value = "";
 
             if (CommUtil.GetRegValue("MediaGateway\\" + str_val, ref str_val_value))
             {
-                ret = str_val_value;
-                return ret;
+                return str_val_value;
             }
 
             return "";
@@ -737,10 +732,9 @@ namespace ServiceClass.CALDAVIO.MediaGateway
 
         public static bool IsIPAddress(string str)
         {
-            string inputIPAddress = str;
             IPAddress tmpAddress = null;
 
-            if (IPAddress.TryParse(inputIPAddress, out tmpAddress) == false)
+            if (IPAddress.TryParse(str, out tmpAddress) == false)
             {
                 return false;
             }

@@ -43,7 +43,6 @@ namespace ServiceClass.CALDAVIO.SystemManager
             {
                 Language.GetInstance().InitLanguage();
                 EX_LANGUAGE_TYPE.InitLanguageTypes();
-                int lng = (int)Lng;
 
                 Language.GetInstance().SetLanguage(Lng);
             }

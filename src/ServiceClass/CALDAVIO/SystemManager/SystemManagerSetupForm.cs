@@ -108,7 +108,7 @@ namespace ServiceClass.CALDAVIO.SystemManager
             // at X 52. The header and the SSL box align to that X.
             m_txtBoxSystemManagerPort.Location = new Point(m_lblPort.Location.X + m_lblPort.Width + 10, m_txtBoxSystemManagerPort.Location.Y);
             m_lblSystemManager.Location = new Point(m_txtBoxSystemManagerPort.Location.X, m_lblSystemManager.Location.Y);
-            m_txtBoxSSLPort.Location = new Point(m_txtBoxSystemManagerPort.Location.X, m_txtBoxSSLPort.Location.Y); ;
+            m_txtBoxSSLPort.Location = new Point(m_txtBoxSystemManagerPort.Location.X, m_txtBoxSSLPort.Location.Y);
 
             this.m_btnOK.Text = SystemManagerFormLanguage.m_strOK;
             this.m_btnCancel.Text = SystemManagerFormLanguage.m_strCancel;

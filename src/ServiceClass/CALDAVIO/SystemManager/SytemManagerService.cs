@@ -213,7 +213,7 @@ namespace ServiceClass.CALDAVIO.SystemManager
                 for (int keyIdx = 0; keyIdx < keyName.Count(); keyIdx++)
                 {
                     retValue += keyName[keyIdx];
-                    if (serviceControllers[srvIdx].ServiceName.ToString().IndexOf(keyName[keyIdx]) >= 0)
+                    if (serviceControllers[srvIdx].ServiceName.IndexOf(keyName[keyIdx]) >= 0)
                     {
                         nCnt += 1;
                         if (keyIdx == keyName.Count() - 1 && nCnt == keyName.Count())
