@@ -39,7 +39,7 @@ namespace ServiceClass
             [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 132)]
             public string AdapterDescription;
             public uint AddressLength;
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 8)]
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = MAX_ADAPTER_ADDRESS_LENGTH)]
             public byte[] Address;
             public int Index;
             public uint Type;

@@ -31,7 +31,7 @@ namespace ServiceClass.CommonApp
             {
                 System.Xml.XmlDocument xmlDoc = new System.Xml.XmlDocument();
                 xmlDoc.XmlResolver = null;
-                String strPath = GetUpdaterRegValue(this.GetModelName, "UpdateXMLPath");
+                String strPath = GetUpdaterRegValue(this.GetModelName, SystemControl.UPDATE_XML_PATH);
                 xmlDoc.Load (strPath);
 
                 XmlLib.UpdaterInfoXml infoXml = XmlLib.XMLSerializeManager.DeserializeObject<XmlLib.UpdaterInfoXml>(xmlDoc.InnerXml);
@@ -88,12 +88,12 @@ namespace ServiceClass.CommonApp
 
         public override string GetDisplayVersion()
         {
-            return GetUpdaterRegValue(this.GetModelName, "DisplayVersion");
+            return GetUpdaterRegValue(this.GetModelName, SystemControl.DISPLAY_VERSION);
         }
 
         public override string GetVersion()
         {
-            return GetUpdaterRegValue(this.GetModelName, "Version");		
+            return GetUpdaterRegValue(this.GetModelName, SystemControl.VERSION);		
         }
 
 
