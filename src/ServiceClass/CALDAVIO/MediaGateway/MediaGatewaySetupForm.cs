@@ -376,12 +376,12 @@ namespace ServiceClass.CALDAVIO.MediaGateway
         #endregion
         
         #region 중복 검사
-        private bool Duplicate(ref List<int> strlist, int item)
+        private bool Duplicate(ref List<int> listPorts, int item)
         {
-            if (strlist.Contains(item) == true)
+            if (listPorts.Contains(item) == true)
                 return true;
 
-            strlist.Add(item);
+            listPorts.Add(item);
             return false;
         }
         #endregion
@@ -717,14 +717,14 @@ namespace ServiceClass.CALDAVIO.MediaGateway
 
         /// <summary>
         /// Reads with the model type switched to COMMON, then sets MEDIAGATEWAY whatever it was
-        /// before. strOri is the default value.
+        /// before.
         /// </summary>
-        public static string GetMediaGatewayIniValue(string strKeyValue, string strOri)
+        public static string GetMediaGatewayIniValue(string strKey, string strDefault)
         {
             string strRet;
 
             CommUtil.SetModelType(MODEL_TYPE.COMMON);
-            strRet = SystemConfig.GetValue(strKeyValue, strOri);
+            strRet = SystemConfig.GetValue(strKey, strDefault);
             CommUtil.SetModelType(MODEL_TYPE.MEDIAGATEWAY);
 
             return strRet;
